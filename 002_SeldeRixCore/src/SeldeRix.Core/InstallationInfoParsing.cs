@@ -44,3 +44,11 @@ public sealed class InstallationChecksumJsonConverter : JsonConverter<Installati
         return "";
     }
 }
+
+[JsonConverter(typeof(InstallationChecksumJsonConverter))]
+public sealed record InstallationChecksum
+{
+    public string Algorithm { get; init; } = "";
+    public string Value { get; init; } = "";
+    public string AppliesTo { get; init; } = "";
+}

@@ -1,6 +1,6 @@
 namespace SeldeRix.Core;
 
-public sealed class LauncherException(string code, string message) : Exception(message)
+public sealed class LauncherException(string code, string? message = null) : Exception(message ?? code)
 {
     public string Code { get; } = code;
 }

@@ -9,6 +9,7 @@ public sealed record Preferences
   public string Theme { get; set; } = "dark";
   public string CatalogUrl { get; set; } = "https://ports-hub.example/ports/catalog.json";
   public string WebGamesUrl { get; set; } = "https://ports-hub.example/ports/webgames.json";
+  public string GitHubApiUrl { get; set; } = "https://api.github.com/";
   public string GamesFolder { get; set; } = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "SeldeRix", "Games");
 
   // Appearance: user-customizable primary color for accents.
