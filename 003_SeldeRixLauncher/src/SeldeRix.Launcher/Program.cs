@@ -312,7 +312,7 @@ internal sealed class GameForm : Form
 
     private void OpenExternal()
     {
-        try { Process.Start(new ProcessStartInfo(_url) { UseShellExecute = true }); }
+        try { Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", "\"" + _url + "\"") : new ProcessStartInfo(_url) { UseShellExecute = true }); }
         catch (Exception exception) { Program.Log(exception); }
     }
 }
