@@ -1,0 +1,80 @@
+using System.Reflection;
+using Microsoft.Web.WebView2.WinForms;
+using SeldeRix.WebGameHost;
+
+namespace SeldeRix.WebGameHost.Tests;
+
+public class GameFormTests
+{
+    private const string Game = "https://games.test/orbit";
+
+    private static GameForm Show()
+    {
+        var form = new GameForm(Game, "Orbit", true);
+        form.Show();
+        Application.DoEvents();
+        return form;
+    }
+
+    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
+
+    private static T Find<T>(Form form, Func<T, bool>? which = null) where T : Control => All(form).OfType<T>().First(which ?? (_ => true));
+
+    private static void Press(Form form, Keys key) =>
+        typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(form, [new KeyEventArgs(key)]);
+
+    [Fact]
+    public void W1_TheFormIsTitledForTheGameAndShowsItsHost()
+    {
+        using var form = Show();
+        Assert.Equal("SeldeRix · Orbit", form.Text);
+        Assert.Equal(Game, Find<WebView2>(form).Source!.AbsoluteUri);
+        Assert.Contains(All(form), control => control is Label && control.Text == "games.test");
+    }
+
+    [Fact]
+    public void W2_OnlyHttpLinksWithoutUserInfoAreAllowed()
+    {
+        Assert.True(Program.AllowedUrl(Game));
+        Assert.True(Program.AllowedUrl("http://games.test/"));
+        Assert.False(Program.AllowedUrl("games.test/orbit"));
+        Assert.False(Program.AllowedUrl("ftp://games.test/orbit"));
+        Assert.False(Program.AllowedUrl("https://player:secret@games.test/orbit"));
+    }
+
+    [Fact]
+    public void W3_BackReturnsToTheFirstAddress()
+    {
+        using var form = Show();
+        var view = Find<WebView2>(form);
+        view.CoreWebView2!.Navigate("https://games.test/level-2");
+        Assert.Equal("https://games.test/level-2", view.Source!.AbsoluteUri);
+        Find<Button>(form, b => b.Text == "←").PerformClick();
+        Assert.Equal(Game, view.Source!.AbsoluteUri);
+        Assert.False(view.CanGoBack);
+    }
+
+    [Fact]
+    public void W4_F11AndTheButtonSwitchFullScreenAndEscapeLeavesIt()
+    {
+        using var form = Show();
+        var toolBar = Find<TableLayoutPanel>(form);
+        Press(form, Keys.F11);
+        Assert.Equal((false, FormBorderStyle.None), (toolBar.Visible, form.FormBorderStyle));
+        Press(form, Keys.Escape);
+        Assert.Equal((true, FormBorderStyle.Sizable), (toolBar.Visible, form.FormBorderStyle));
+        Find<Button>(form, b => b.Text == "Full screen").PerformClick();
+        Assert.Equal(FormBorderStyle.None, form.FormBorderStyle);
+    }
+
+    [Fact]
+    public void W5_NavigationOutsideHttpIsCancelled()
+    {
+        using var form = Show();
+        var view = Find<WebView2>(form);
+        view.CoreWebView2!.Navigate("file:///etc/passwd");
+        view.CoreWebView2.Navigate("javascript:alert(1)");
+        Assert.Equal(Game, view.Source!.AbsoluteUri);
+        Assert.False(view.CanGoBack);
+    }
+}
