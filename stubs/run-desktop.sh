@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Builds everything, starts the local ports hub (stubs/PortsHub) and SeldeRix.Desktop pointed at it:
 # the desktop's data in a new throwaway folder, SSL_CERT_FILE naming the hub's certificate, and the
-# PowerShell stand-in (stubs/bin) first on PATH. Needs a display (DISPLAY). Extra preferences may be
+# PowerShell stand-in (stubs/powershell) first on PATH. Needs a display (DISPLAY). Extra preferences may be
 # given as JSON members in SELDERIX_PREFERENCES, e.g. '"language":"en","webGameView":"list"'.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
@@ -18,5 +18,5 @@ cat > "$run/data/SeldeRix/preferences.json" <<JSON
  "updateManifestUrl":"$hub/ports/update.json","gamesFolder":"$run/games"${SELDERIX_PREFERENCES:+,$SELDERIX_PREFERENCES}}
 JSON
 echo "SeldeRix data: $run/data/SeldeRix"
-XDG_DATA_HOME="$run/data" SSL_CERT_FILE="$run/hub.pem" PATH="$root/stubs/bin:$PATH" \
+XDG_DATA_HOME="$run/data" SSL_CERT_FILE="$run/hub.pem" PATH="$root/stubs/powershell:$PATH" \
   dotnet "$root/001_SeldeRixDesktop/src/bin/Debug/net8.0/SeldeRix.Desktop.dll"
