@@ -22,7 +22,6 @@ public sealed class Hub : HttpMessageHandler
 
     public void Json(string url, string json) => Routes[url] = () => new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json) };
     public void Bytes(string url, byte[] bytes) => Routes[url] = () => new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(bytes) };
-    public void Status(string url, HttpStatusCode status) => Routes[url] = () => new HttpResponseMessage(status);
 
     protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
     {

@@ -36,7 +36,7 @@ public partial class MainWindow
         if (!Model.Covers.TryGetValue(card.CoverUrl, out var cover) && WebGame.SafeHttpUrl(card.CoverUrl))
         {
             try { cover = new Bitmap(new MemoryStream(await Model.Http.GetByteArrayAsync(card.CoverUrl))); }
-            catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException or ArgumentException) { cover = null; }
+            catch (Exception) { cover = null; } // no cover: the placeholder stays
             Model.Covers[card.CoverUrl] = cover;
         }
         card.Artwork = cover;

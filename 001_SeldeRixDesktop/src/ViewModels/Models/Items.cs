@@ -15,13 +15,20 @@ public abstract class CardItem(MainViewModel owner) : Observable
     public abstract string PrimaryText { get; }
 }
 
-public sealed class PortItem(MainViewModel owner, Port port) : CardItem(owner)
+public sealed class PortItem : CardItem
 {
-    private LibraryEntry? _entry = owner.Library.Find(port);
-    public Port Port { get; } = port;
+    private LibraryEntry? _entry;
+
+    public PortItem(MainViewModel owner, Port port) : base(owner)
+    {
+        Port = port;
+        Entry = owner.Library.Find(port);
+    }
+
+    public Port Port { get; }
     public LibraryEntry? Entry { get => _entry; set { _entry = value; Playable = value?.CanPlay == true; Refresh(); } }
     /// <summary>Whether the card offers Play; taken when the entry is read, as the button shows it.</summary>
-    public bool Playable { get; private set; } = owner.Library.Find(port)?.CanPlay == true;
+    public bool Playable { get; private set; }
     public override string Name => Port.Name;
     public override string CoverUrl => Port.CoverUrl;
     public override string PrimaryText => Playable ? L["Play"] : L["Download"];
