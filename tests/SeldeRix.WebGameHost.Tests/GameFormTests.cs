@@ -1,4 +1,5 @@
 using System.Reflection;
+using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using SeldeRix.WebGameHost;
 
@@ -76,5 +77,20 @@ public class GameFormTests
         view.CoreWebView2.Navigate("javascript:alert(1)");
         Assert.Equal(Game, view.Source!.AbsoluteUri);
         Assert.False(view.CanGoBack);
+    }
+
+    [Fact]
+    public void W7_AProcessFailureShowsItsMessageUntilReload()
+    {
+        using var form = Show();
+        var browser = Find<WebView2>(form).CoreWebView2!;
+        var failed = (EventHandler<CoreWebView2ProcessFailedEventArgs>)typeof(CoreWebView2)
+            .GetField("ProcessFailed", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(browser)!;
+        failed(browser, new CoreWebView2ProcessFailedEventArgs());
+        var error = (Panel)typeof(GameForm).GetField("_error", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(form)!;
+        Assert.True(error.Visible);
+        Assert.Contains(All(error), control => control.Text.StartsWith("This web game stopped responding"));
+        Find<Button>(form, b => b.Text == "↻").PerformClick();
+        Assert.False(error.Visible);
     }
 }

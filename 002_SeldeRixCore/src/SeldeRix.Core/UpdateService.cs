@@ -105,7 +105,7 @@ public sealed class UpdateService
             CreateNoWindow=true,
             WorkingDirectory=Path.GetDirectoryName(Path.GetFullPath(helperPath))!
         };
-        var process = System.Diagnostics.Process.Start(startInfo);
+        using var process = System.Diagnostics.Process.Start(startInfo);
         if (process is null)
             throw new LauncherException("updateLaunchFailed");
     }

@@ -113,7 +113,7 @@ internal sealed class GameForm : Form
         toolBar.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 114));
 
         _back = MakeButton("←", (_, _) => { if (_webView.CanGoBack) _webView.GoBack(); });
-        _reload = MakeButton("↻", (_, _) => { try { _webView.Reload(); } catch { } });
+        _reload = MakeButton("↻", (_, _) => { try { _webView.Reload(); _error.Visible = false; } catch { } });
         var external = MakeButton(english ? "Open externally ↗" : "Abrir externo ↗", (_, _) => OpenExternal());
         var windowed = MakeButton(english ? "Full screen" : "Pantalla", (_, _) => ToggleFullScreen());
         _status.Text = title;
