@@ -135,7 +135,7 @@ public partial class MainWindow
     {
         string[] words = ["TableName", "TableStatus", "TableOrigin", "TableRuntime", "TableVersion", "TableChannel", "TableAvailability", "TableSource", "TableVerified", "TableAndroid",
             "TableLinux", "TableMods", "TableBuild", "TableSize", "TableRepository", "TableTags", "TableRequired", "TableDescription", "TableUrl", "TableActions"];
-        var columns = ((Grid)((Border)XamlClosure_2.Build_21(_services)).Child!).ColumnDefinitions;
+        var columns = ((Grid)((Border)LibraryTableRow.Build(_services)).Child!).ColumnDefinitions;
         var header = new Grid { ColumnSpacing = 10, Margin = new Thickness(11, 10) };
         for (var i = 0; i < words.Length; i++)
         {
@@ -150,13 +150,13 @@ public partial class MainWindow
                 Children =
                 {
                     new Border { [!Border.BackgroundProperty] = new DynamicResourceExtension("Raised"), Child = header },
-                    new ItemsControl { ItemsSource = items, ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_2.Build_21(_services)) }
+                    new ItemsControl { ItemsSource = items, ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)LibraryTableRow.Build(_services)) }
                 }
             }
         };
     }
 
-    private partial class XamlClosure_2
+    private partial class LibraryTableRow
     {
         private sealed record Context(MainWindow RootObject);
 

@@ -115,7 +115,7 @@ internal sealed class GameForm : Form
         _back = MakeButton("←", (_, _) => { if (_webView.CanGoBack) _webView.GoBack(); });
         _reload = MakeButton("↻", (_, _) => { try { _webView.Reload(); _error.Visible = false; } catch { } });
         var external = MakeButton(english ? "Open externally ↗" : "Abrir externo ↗", (_, _) => OpenExternal());
-        var windowed = MakeButton(english ? "Full screen" : "Pantalla", (_, _) => ToggleFullScreen());
+        var fullScreen = MakeButton(english ? "Full screen" : "Pantalla", (_, _) => ToggleFullScreen());
         _status.Text = title;
         _status.Font = new Font("Segoe UI", 10, FontStyle.Regular);
         _status.AutoEllipsis = true;
@@ -126,7 +126,7 @@ internal sealed class GameForm : Form
         toolBar.Controls.Add(_reload, 1, 0);
         toolBar.Controls.Add(_status, 2, 0);
         toolBar.Controls.Add(external, 3, 0);
-        toolBar.Controls.Add(windowed, 4, 0);
+        toolBar.Controls.Add(fullScreen, 4, 0);
 
         var content = new Panel { Dock = DockStyle.Fill };
         content.Controls.Add(_webView);

@@ -10,14 +10,13 @@ using Avalonia.Media;
 
 namespace SeldeRix.Desktop
 {
-    partial class MainWindow : global::Avalonia.Controls.Window
+    partial class MainWindow : Window
     {
-        private partial class XamlClosure_2
+        private partial class LibraryTableRow
         {
-            public static object Build_21(global::System.IServiceProvider? param)
+            public static object Build(IServiceProvider? services)
             {
-                var context = CreateContext(param);
-                var root = context.RootObject;
+                var root = CreateContext(services).RootObject;
 
                 var border = new Border();
                 border.Bind(Border.BackgroundProperty, new DynamicResourceExtension("Canvas"));
