@@ -86,7 +86,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D1_D2_HomeShowsARowPerGenreAndTheWebRowsInSpanishByDefault()
+    public async Task HomeShowsARowPerGenreAndTheWebRowsInSpanishByDefault()
     {
         var window = await Open();
         window.UpdateLayout();
@@ -105,7 +105,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D3_ViewAllOpensAllOnTheGenreAndTheSidebarFilters()
+    public async Task ViewAllOpensAllOnTheGenreAndTheSidebarFilters()
     {
         var window = await Open();
         Click(window, b => b.CommandParameter is GenreRow { Genre: "Racing" });
@@ -119,7 +119,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D4_D5_InstalledShowsPlayableEntriesAndStoreTheFeaturedPorts()
+    public async Task InstalledShowsPlayableEntriesAndStoreTheFeaturedPorts()
     {
         Link("moon");
         new LibraryStore(Path.Combine(_data, "SeldeRix")).Add(new Port { Id = "racer" });
@@ -131,7 +131,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D6_FreeEpicShowsTheWebGamesAsGridOrListInTheChosenLanguage()
+    public async Task FreeEpicShowsTheWebGamesAsGridOrListInTheChosenLanguage()
     {
         var window = await Open(",\"language\":\"en\"");
         window.Model.GoFreeEpic();
@@ -147,7 +147,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D7_ThePrimaryActionDownloadsAPortIntoAPlayableEntry()
+    public async Task ThePrimaryActionDownloadsAPortIntoAPlayableEntry()
     {
         Release("demo/starfall", "starfall.zip", () => new HttpResponseMessage { Content = new ByteArrayContent(CoreTests.Zip("starfall.sh")) });
         _hub.Json(Url + "repos/demo/moon", "{}");
@@ -178,7 +178,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D10_ADownloadShowsItsProgressAndCanBeCanceled()
+    public async Task ADownloadShowsItsProgressAndCanBeCanceled()
     {
         var stream = new GatedStream(new byte[1000]);
         Release("demo/starfall", "starfall.zip", () => new HttpResponseMessage { Content = new StreamContent(stream) { Headers = { ContentLength = 1000 } } });
@@ -196,7 +196,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D8_PlayStartsTheExecutableInItsFolderAndRecordsIt()
+    public async Task PlayStartsTheExecutableInItsFolderAndRecordsIt()
     {
         var script = Link("moon", "touch played\n");
         var window = await Open();
@@ -209,7 +209,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D9_TheLibraryTableListsEntriesAndItsMenuRemovesThem()
+    public async Task TheLibraryTableListsEntriesAndItsMenuRemovesThem()
     {
         Link("moon");
         var library = new LibraryStore(Path.Combine(_data, "SeldeRix"));
@@ -241,7 +241,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D11_ANewerVersionIsOfferedVerifiedAndHandedToTheHelper()
+    public async Task ANewerVersionIsOfferedVerifiedAndHandedToTheHelper()
     {
         var installer = "installer"u8.ToArray();
         var launched = Update("1.0.1", installer, installer);
@@ -254,7 +254,7 @@ public class DesktopTests
     }
 
     [AvaloniaFact]
-    public async Task D11_NothingIsOfferedWhenNotNewerAndAWrongDownloadIsNotLaunched()
+    public async Task NothingIsOfferedWhenNotNewerAndAWrongDownloadIsNotLaunched()
     {
         var launched = Update("1.0.0", "installer"u8.ToArray(), "installer"u8.ToArray());
         var window = await Open(",\"autoCheckUpdates\":true");

@@ -25,7 +25,7 @@ public class GameFormTests
         typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(form, [new KeyEventArgs(key)]);
 
     [Fact]
-    public void W1_TheFormIsTitledForTheGameAndShowsItsHost()
+    public void TheFormIsTitledForTheGameAndShowsItsHost()
     {
         using var form = Show();
         Assert.Equal("SeldeRix · Orbit", form.Text);
@@ -34,7 +34,7 @@ public class GameFormTests
     }
 
     [Fact]
-    public void W2_OnlyHttpLinksWithoutUserInfoAreAllowed()
+    public void OnlyHttpLinksWithoutUserInfoAreAllowed()
     {
         Assert.True(Program.AllowedUrl(Game));
         Assert.True(Program.AllowedUrl("http://games.test/"));
@@ -44,7 +44,7 @@ public class GameFormTests
     }
 
     [Fact]
-    public void W3_BackReturnsToTheFirstAddress()
+    public void BackReturnsToTheFirstAddress()
     {
         using var form = Show();
         var view = Find<WebView2>(form);
@@ -56,7 +56,7 @@ public class GameFormTests
     }
 
     [Fact]
-    public void W4_F11AndTheButtonSwitchFullScreenAndEscapeLeavesIt()
+    public void F11AndTheButtonSwitchFullScreenAndEscapeLeavesIt()
     {
         using var form = Show();
         var toolBar = Find<TableLayoutPanel>(form);
@@ -69,7 +69,7 @@ public class GameFormTests
     }
 
     [Fact]
-    public void W5_NavigationOutsideHttpIsCancelled()
+    public void NavigationOutsideHttpIsCancelled()
     {
         using var form = Show();
         var view = Find<WebView2>(form);
@@ -80,7 +80,7 @@ public class GameFormTests
     }
 
     [Fact]
-    public void W7_AProcessFailureShowsItsMessageUntilReload()
+    public void AProcessFailureShowsItsMessageUntilReload()
     {
         using var form = Show();
         var browser = Find<WebView2>(form).CoreWebView2!;
