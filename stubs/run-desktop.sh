@@ -19,4 +19,4 @@ cat > "$run/data/SeldeRix/preferences.json" <<JSON
 JSON
 echo "SeldeRix data: $run/data/SeldeRix"
 XDG_DATA_HOME="$run/data" SSL_CERT_FILE="$run/hub.pem" PATH="$root/stubs/powershell:$PATH" \
-  dotnet "$root/001_SeldeRixDesktop/src/bin/Debug/net8.0/SeldeRix.Desktop.dll"
+  dotnet "$root/src/SeldeRix.Desktop/bin/Debug/net8.0/SeldeRix.Desktop.dll"
